@@ -12,9 +12,9 @@ namespace IXVEVO.DynamicWallpaper.Logging
         /// Each of the three logs has its own file in the app's local data folder. The paths are
         /// fixed when the class is first used.
         /// </summary>
-        private static readonly string logPath = ApplicationData.Current.LocalFolder.Path + "\\DynamicWallpaper.log";
-        private static readonly string bgLogPath = ApplicationData.Current.LocalFolder.Path + "\\DynamicWallpaperBackground.log";
-        private static readonly string watchdogLogPath = ApplicationData.Current.LocalFolder.Path + "\\DynamicWallpaperWatchdog.log";
+        private static readonly string logPath = Path.Combine(ApplicationData.Current.LocalFolder.Path, "DynamicWallpaper.log");
+        private static readonly string bgLogPath = Path.Combine(ApplicationData.Current.LocalFolder.Path, "DynamicWallpaperBackground.log");
+        private static readonly string watchdogLogPath = Path.Combine(ApplicationData.Current.LocalFolder.Path, "DynamicWallpaperWatchdog.log");
 
         /// <summary>
         /// Writes to the main app log. Each call opens and closes the file, so the file is not held
