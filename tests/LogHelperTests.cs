@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
-using IXVEVO.DynamicWallpaper.Logging;
 using Windows.Storage;
 using Xunit;
 
